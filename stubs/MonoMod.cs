@@ -31,7 +31,7 @@ namespace MonoMod.RuntimeDetour
         public HookPoint(Type type)
         {
             body = type.GetMethod(typeof(T).Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
-            Chain = end = (T)Delegate.CreateDelegate(typeof(T), body);
+            Compile(manipulators);
         }
 
         public void Add(Delegate hook) { hooks.Add(hook); Build(); }
