@@ -280,40 +280,42 @@ namespace Telbevan
 				DifficultyDef difficultyDef = DifficultyCatalog.GetDifficultyDef(self.selectedDifficulty);
 				// Whole minutes elapsed, since 0.0166666675 is 1/60. Flooring makes the
 				// coefficient step once per minute.
-				float num = Mathf.Floor(time * 0.0166666675f);
-				float num2 = playerBase + (float)self.participatingPlayerCount * playerMult;
+				float minutes = Mathf.Floor(time * 0.0166666675f);
+				float playerFactor = playerBase + (float)self.participatingPlayerCount * playerMult;
 				// The player count raised to 0.2 times the setting steepens the per-minute growth.
 				// Four players at 0.5 gives 4^0.1, about 1.149. A setting of 0 gives 1 for any
 				// count.
-				float num3 = Mathf.Pow((float)self.participatingPlayerCount, 0.2f * MPDifficultyScaling.Value);
-				float num4 = 0.0506f * difficultyDef.scalingValue * num3;
-				// Same value as num4, so the compensated and plain coefficients always match.
-				float num5 = 0.0506f * difficultyDef.scalingValue * num3;
+				float playerCountFactor = Mathf.Pow((float)self.participatingPlayerCount, 0.2f * MPDifficultyScaling.Value);
+				float timeFactor = 0.0506f * difficultyDef.scalingValue * playerCountFactor;
+				// Same value as timeFactor, so the compensated and plain coefficients always
+				// match.
+				float compensatedTimeFactor = 0.0506f * difficultyDef.scalingValue * playerCountFactor;
 				// Each cleared stage multiplies the coefficient by 1.15, so two stages give about
 				// 1.3225.
-				float num6 = Mathf.Pow(1.15f, (float)self.stageClearCount);
-				self.compensatedDifficultyCoefficient = (num2 + num5 * num) * num6;
-				self.difficultyCoefficient = (num2 + num4 * num) * num6;
+				float stageFactor = Mathf.Pow(1.15f, (float)self.stageClearCount);
+				self.compensatedDifficultyCoefficient = (playerFactor + compensatedTimeFactor * minutes) * stageFactor;
+				self.difficultyCoefficient = (playerFactor + timeFactor * minutes) * stageFactor;
 				// Uses unfloored minutes, so the monster level target rises smoothly between the
 				// minute steps of the coefficients.
-				float num7 = (num2 + num4 * (time * 0.0166666675f)) * Mathf.Pow(1.15f, (float)self.stageClearCount);
+				float levelCoefficient = (playerFactor + timeFactor * (time * 0.0166666675f)) * Mathf.Pow(1.15f, (float)self.stageClearCount);
 				if (TeamManager.instance)
 				{
-					// Level starts at 1, when num7 equals num2 at time zero, and gains one per
-					// 0.33 of coefficient above the player term. It is capped at naturalLevelCap.
-					float value = Mathf.Min((num7 - num2) / 0.33f + 1f, (float)TeamManager.naturalLevelCap);
+					// Level starts at 1, when levelCoefficient equals playerFactor at time zero,
+					// and gains one per 0.33 of coefficient above the player term.
+					// It is capped at naturalLevelCap.
+					float targetLevel = Mathf.Min((levelCoefficient - playerFactor) / 0.33f + 1f, (float)TeamManager.naturalLevelCap);
 					// targetMonsterLevel has no public setter, so its compiler-generated backing
 					// field is written by name.
-					Reflection.SetFieldValue<float>(self, "<targetMonsterLevel>k__BackingField", value);
+					Reflection.SetFieldValue<float>(self, "<targetMonsterLevel>k__BackingField", targetLevel);
 					// Only the server changes the team level, and only upward. A lower target
 					// never reduces it.
 					if (NetworkServer.active)
 					{
-						uint num8 = (uint)Mathf.FloorToInt(self.targetMonsterLevel);
+						uint level = (uint)Mathf.FloorToInt(self.targetMonsterLevel);
 						uint teamLevel = TeamManager.instance.GetTeamLevel(TeamIndex.Monster);
-						if (num8 > teamLevel)
+						if (level > teamLevel)
 						{
-							TeamManager.instance.SetTeamLevel(TeamIndex.Monster, num8);
+							TeamManager.instance.SetTeamLevel(TeamIndex.Monster, level);
 						}
 					}
 				}
