@@ -281,29 +281,29 @@ namespace Telbevan
 				// Whole minutes elapsed, since 0.0166666675 is 1/60. Flooring makes the
 				// coefficient step once per minute.
 				float minutes = Mathf.Floor(time * 0.0166666675f);
-				float playerFactor = playerBase + (float)self.participatingPlayerCount * playerMult;
+				float playerFactor = playerBase + self.participatingPlayerCount * playerMult;
 				// The player count raised to 0.2 times the setting steepens the per-minute growth.
 				// Four players at 0.5 gives 4^0.1, about 1.149. A setting of 0 gives 1 for any
 				// count.
-				float playerCountFactor = Mathf.Pow((float)self.participatingPlayerCount, 0.2f * MPDifficultyScaling.Value);
+				float playerCountFactor = Mathf.Pow(self.participatingPlayerCount, 0.2f * MPDifficultyScaling.Value);
 				float timeFactor = 0.0506f * difficultyDef.scalingValue * playerCountFactor;
 				// Same value as timeFactor, so the compensated and plain coefficients always
 				// match.
 				float compensatedTimeFactor = 0.0506f * difficultyDef.scalingValue * playerCountFactor;
 				// Each cleared stage multiplies the coefficient by 1.15, so two stages give about
 				// 1.3225.
-				float stageFactor = Mathf.Pow(1.15f, (float)self.stageClearCount);
+				float stageFactor = Mathf.Pow(1.15f, self.stageClearCount);
 				self.compensatedDifficultyCoefficient = (playerFactor + compensatedTimeFactor * minutes) * stageFactor;
 				self.difficultyCoefficient = (playerFactor + timeFactor * minutes) * stageFactor;
 				// Uses unfloored minutes, so the monster level target rises smoothly between the
 				// minute steps of the coefficients.
-				float levelCoefficient = (playerFactor + timeFactor * (time * 0.0166666675f)) * Mathf.Pow(1.15f, (float)self.stageClearCount);
+				float levelCoefficient = (playerFactor + timeFactor * (time * 0.0166666675f)) * Mathf.Pow(1.15f, self.stageClearCount);
 				if (TeamManager.instance)
 				{
 					// Level starts at 1, when levelCoefficient equals playerFactor at time zero,
 					// and gains one per 0.33 of coefficient above the player term.
 					// It is capped at naturalLevelCap.
-					float targetLevel = Mathf.Min((levelCoefficient - playerFactor) / 0.33f + 1f, (float)TeamManager.naturalLevelCap);
+					float targetLevel = Mathf.Min((levelCoefficient - playerFactor) / 0.33f + 1f, TeamManager.naturalLevelCap);
 					// targetMonsterLevel has no public setter, so its compiler-generated backing
 					// field is written by name.
 					Reflection.SetFieldValue<float>(self, "<targetMonsterLevel>k__BackingField", targetLevel);
@@ -330,13 +330,13 @@ namespace Telbevan
                 // negative result. Convert rounds to nearest even, so 7.5 becomes 8 and 6.5
                 // becomes 6.
                 if (survivorEXPMultiplier.Value != 1.0f && teamIndex == TeamIndex.Player)
-                    orig(self, teamIndex, Convert.ToUInt64((float)experience * survivorEXPMultiplier.Value));
+                    orig(self, teamIndex, Convert.ToUInt64(experience * survivorEXPMultiplier.Value));
                 else orig(self, teamIndex, experience);
             };
             On.RoR2.TeamManager.GiveTeamMoney += (orig, self, teamIndex, money) =>
             {
                 if (survivorMoneyMultiplier.Value != 1.0f && teamIndex == TeamIndex.Player)
-                    orig(self, teamIndex, Convert.ToUInt32((float)money * survivorMoneyMultiplier.Value));
+                    orig(self, teamIndex, Convert.ToUInt32(money * survivorMoneyMultiplier.Value));
                 else orig(self, teamIndex, money);
             };
             IL.RoR2.Run.GetDifficultyScaledCost_int_float += (il) =>
@@ -574,8 +574,7 @@ namespace Telbevan
                             if (d.outer && iFrameDuration > 0)
                             {
                                 // Unity's bool conversion also treats a destroyed body as missing.
-                                bool hasChar = d.outer.commonComponents.characterBody;
-                                if (hasChar)
+                                if (d.outer.commonComponents.characterBody)
                                 {
                                     d.outer.commonComponents.characterBody.AddTimedBuff((BuffIndex)3, iFrameDuration);
                                 }
