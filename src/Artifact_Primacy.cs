@@ -45,7 +45,7 @@ namespace Telbevan {
         // Character scaling
         private static void CharacterStatScaling() {
             On.RoR2.CharacterBody.Start += delegate (On.RoR2.CharacterBody.orig_Start orig, CharacterBody self) {
-                orig.Invoke(self);
+                orig(self);
                 // Level gains become fractions of base stats, e.g. 110 base health gives 66 health
                 // per level; only bodies on the player team are changed, after orig has set them
                 // up.
@@ -67,8 +67,8 @@ namespace Telbevan {
             On.RoR2.Inventory.GiveItem += delegate (On.RoR2.Inventory.orig_GiveItem orig, Inventory self, ItemIndex itemIndex, int count) {
                 // Every grant is multiplied, so one pickup of count 1 gives 3 stacks; this applies
                 // to all inventories, not only players.
-                if (RunArtifactManager.instance.IsArtifactEnabled(primacyDef.artifactIndex)) orig.Invoke(self, itemIndex, count * itemsGivenMultiplier);
-                else orig.Invoke(self, itemIndex, count);
+                if (RunArtifactManager.instance.IsArtifactEnabled(primacyDef.artifactIndex)) orig(self, itemIndex, count * itemsGivenMultiplier);
+                else orig(self, itemIndex, count);
             };
         }
         // Item cost normal
@@ -77,9 +77,9 @@ namespace Telbevan {
                 if (RunArtifactManager.instance.IsArtifactEnabled(primacyDef.artifactIndex)) {
                     // The base cost is tripled before difficulty scaling, so a 25 base cost is
                     // scaled as 75.
-                    return orig.Invoke(self, baseCost * costMultiplier, difficultyCoefficient);
+                    return orig(self, baseCost * costMultiplier, difficultyCoefficient);
                 }
-                return orig.Invoke(self, baseCost, difficultyCoefficient);
+                return orig(self, baseCost, difficultyCoefficient);
             };
             On.RoR2.PurchaseInteraction.Awake += delegate (On.RoR2.PurchaseInteraction.orig_Awake orig, PurchaseInteraction self) {
                 if (RunArtifactManager.instance.IsArtifactEnabled(primacyDef.artifactIndex)) {
@@ -88,7 +88,7 @@ namespace Telbevan {
                     // raised cost.
                     if (self.costType == CostTypeIndex.WhiteItem || self.costType == CostTypeIndex.GreenItem || self.costType == CostTypeIndex.RedItem || self.costType == CostTypeIndex.BossItem) self.cost *= 3;
                 }
-                orig.Invoke(self);
+                orig(self);
             };
             // Replaces the sacrifice drop chance with sacrificeDropChance while the artifact is
             // on. The cursor lands after the first ret followed by ldc.r4 5.0, so that constant is
