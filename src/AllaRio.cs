@@ -419,10 +419,10 @@ namespace Telbevan
                     }
                     if (loaderChanges.Value)
                     {
-                        SkillDef skillDef = SkillCatalog.GetSkillDef(SkillCatalog.FindSkillIndexByName("FireHook"));
-                        skillDef.baseRechargeInterval *= 0.25f;
-                        SkillDef skillDef1 = SkillCatalog.GetSkillDef(SkillCatalog.FindSkillIndexByName("FireYankHook"));
-                        skillDef1.baseRechargeInterval *= 0.75f;
+                        SkillDef hookSkillDef = SkillCatalog.GetSkillDef(SkillCatalog.FindSkillIndexByName("FireHook"));
+                        hookSkillDef.baseRechargeInterval *= 0.25f;
+                        SkillDef yankHookSkillDef = SkillCatalog.GetSkillDef(SkillCatalog.FindSkillIndexByName("FireYankHook"));
+                        yankHookSkillDef.baseRechargeInterval *= 0.75f;
                     }
                     if (monsterBalancing.Value)
                     {
